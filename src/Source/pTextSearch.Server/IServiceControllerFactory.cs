@@ -1,0 +1,7 @@
+namespace TextSearch.Console
+{
+    interface IServiceControllerFactory
+    {
+        IServiceController GetServiceController(string serviceName);
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace TextSearch.Console.Pipe
+{
+    interface IOutput
+    {
+        void WriteLine(string message = null);
+        void Write(string message = null);
+        string ReadLine();
+        ConsoleKeyInfo ReadKey(bool b);
+    }
+}

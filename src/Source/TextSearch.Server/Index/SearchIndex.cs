@@ -76,7 +76,12 @@ namespace TextSearch.Process.Index
         {
             lock (_sync)
             {
-                _writer?.Dispose();
+                if (_writer == null)
+                    return;
+
+                var directory = _writer.Directory;
+                _writer.Dispose();
+                directory.Dispose();
                 _writer = null;
             }
         }

@@ -25,24 +25,39 @@ namespace TextSearch.Server.Pipe
 
         public async Task StartAsync()
         {
+            var pipe = CreatePipe();
             while (!_cancellation.IsCancellationRequested)
             {
-                using (var pipe = new NamedPipeServerStream("pilot_text_search_server", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                try
                 {
+                    await pipe.WaitForConnectionAsync(_cancellation.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    break;
+                }
+
+                // the next instance listens before this one closes, so that no command finds the pipe gone
+                using (var connected = pipe)
+                {
+                    pipe = CreatePipe();
                     try
                     {
-                        await pipe.WaitForConnectionAsync(_cancellation.Token);
-                        var stream = new StreamString(pipe);
+                        var stream = new StreamString(connected);
                         stream.SendCommand(Answer(JsonConvert.DeserializeObject<PipeCommand>(stream.ReadAnswer())));
-                    }
-                    catch (OperationCanceledException)
-                    {
                     }
                     catch (IOException)
                     {
                     }
                 }
             }
+            pipe.Dispose();
+        }
+
+        private static NamedPipeServerStream CreatePipe()
+        {
+            return new NamedPipeServerStream("pilot_text_search_server", PipeDirection.InOut,
+                NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
         }
 
         private string Answer(PipeCommand command)

@@ -43,14 +43,18 @@ namespace TextSearch.Process.Index
                 new StringField("id", id, Field.Store.YES),
                 new TextField("text", text, Field.Store.NO)
             };
-            var writer = GetWriter();
-            writer.UpdateDocument(new Term("id", id), document);
-            writer.Commit();
+            lock (_sync)
+            {
+                var writer = GetWriter();
+                writer.UpdateDocument(new Term("id", id), document);
+                writer.Commit();
+            }
         }
 
         public string[] Search(string query)
         {
             var parsed = new QueryParser(Version, "text", _analyzer).Parse(query);
+            lock (_sync)
             using (var reader = DirectoryReader.Open(GetWriter(), true))
             {
                 var searcher = new IndexSearcher(reader);

@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using TextSearch.Console;
 using TextSearch.Console.Pipe;
+using TextSearch.Server.Pipe;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -62,7 +65,15 @@ namespace pTextSearch.Tests
                 Assert.Equal("{\"ids\":[\"fox.txt\"]}", http.GetStringAsync(url + "search?q=fox").Result);
                 var badQuery = http.GetAsync(url + "search?q=" + Uri.EscapeDataString("fox AND (")).Result;
                 Assert.Equal(HttpStatusCode.BadRequest, badQuery.StatusCode);
-                Assert.Contains("Pilot-TextSearch-Server", new ConsoleInput().Run("--version"));
+
+                using (var pipe = new NamedPipeClientStream("pilot_text_search_server"))
+                {
+                    pipe.Connect(1000);
+                    new StreamString(pipe).SendCommand("not a command");
+                }
+                var version = Task.Run(() => new ConsoleInput().Run("--version"));
+                Assert.True(version.Wait(10000), "the pipe service stopped after a text that is no command");
+                Assert.Contains("Pilot-TextSearch-Server", version.Result);
             }
         }
     }

@@ -46,7 +46,7 @@ namespace TextSearch.Server.Pipe
                         var stream = new StreamString(connected);
                         stream.SendCommand(Answer(JsonConvert.DeserializeObject<PipeCommand>(stream.ReadAnswer())));
                     }
-                    catch (IOException)
+                    catch (Exception e) when (e is IOException || e is JsonException)
                     {
                     }
                 }

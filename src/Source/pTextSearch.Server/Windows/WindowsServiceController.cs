@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 
@@ -9,7 +11,8 @@ namespace TextSearch.Console
 
         public WindowsServiceController(string serviceName)
         {
-            _service = new ServiceController(serviceName);
+            // null when the service is not installed
+            _service = ServiceController.GetServices().FirstOrDefault(s => string.Equals(s.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase));
         }
 
         public string GetStatus()
@@ -40,7 +43,7 @@ namespace TextSearch.Console
 
         public ServiceControllerStatus GetServiceControllerStatus()
         {
-            return _service.Status;
+            return _service?.Status ?? ServiceControllerStatus.Stopped;
         }
 
         public bool IsSupported()
@@ -55,12 +58,12 @@ namespace TextSearch.Console
 
         public void Start()
         {
-            _service.Start();
+            _service?.Start();
         }
 
         public void Start(string[] args)
         {
-            _service.Start(args);
+            _service?.Start(args);
         }
 
         public void Stop()
@@ -70,7 +73,7 @@ namespace TextSearch.Console
 
         public void WaitForStatus(ServiceControllerStatus status)
         {
-            _service.WaitForStatus(status);
+            _service?.WaitForStatus(status);
         }
     }
 }

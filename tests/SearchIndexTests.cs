@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using Hangfire;
 using Lucene.Net.QueryParsers.Classic;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using TextSearch.Console;
 using TextSearch.Process.Index;
 using TextSearch.Server;
@@ -36,6 +39,33 @@ namespace pTextSearch.Tests
             tracker.JobEnqueued();
             Assert.Throws<InvalidOperationException>(() => job.Run("b.txt", "green"));
             Assert.Equal(queued, tracker.Count);
+
+            var disposable = new MemoryStream();
+            var activator = new ContainerJobActivator(new ServiceCollection().AddSingleton(disposable).BuildServiceProvider());
+            using (var scope = activator.BeginScope((JobActivatorContext)null))
+                scope.Resolve(typeof(MemoryStream));
+            Assert.False(disposable.CanRead);
+        }
+
+        [Fact]
+        public void ReconnectLosesNoDocumentOfTheJobsAndSearchesRunningMeanwhile()
+        {
+            var index = new SearchIndex(Options.Create(new AppSettings()));
+            var directory = Directory.CreateTempSubdirectory().FullName;
+            index.Open(directory);
+            var jobs = Task.Run(() =>
+            {
+                for (var i = 0; i < 200; i++)
+                {
+                    index.AddOrReplace(i + ".txt", "fox");
+                    index.Search("fox");
+                }
+            });
+            while (!jobs.IsCompleted)
+                index.Open(directory);
+
+            jobs.Wait();
+            Assert.Equal(200, index.Count());
         }
     }
 }

@@ -49,6 +49,7 @@ namespace TextSearch.Console
         {
             foreach (var disposable in _disposables)
             {
+                disposable.Dispose();
             }
         }
     }

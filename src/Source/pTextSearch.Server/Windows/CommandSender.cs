@@ -21,10 +21,9 @@ namespace TextSearch.Console.Pipe
                 var content  = JsonConvert.SerializeObject(command);
                 var pipeClient = new NamedPipeClientStream(".", "pilot_text_search_server", PipeDirection.InOut, PipeOptions.Asynchronous);
                 pipeClient.Connect(timeOut);
-                var ss = new StreamString(pipeClient);
-                ss.SendCommand(content);
-                var line2 = ss.ReadAnswer();
-                _output.WriteLine(line2);
+                var streamString = new StreamString(pipeClient);
+                streamString.SendCommand(content);
+                _output.WriteLine(streamString.ReadAnswer());
             }
             catch (Exception ex)
             {

@@ -104,7 +104,7 @@ namespace pTextSearch.Tests
         public void Write(string message = null) => _text.Append(message);
         public string ReadLine() => _login;
 
-        public ConsoleKeyInfo ReadKey(bool b)
+        public ConsoleKeyInfo ReadKey(bool intercept)
         {
             var key = _keys.Dequeue();
             return new ConsoleKeyInfo(key, key == '\r' ? ConsoleKey.Enter : ConsoleKey.A, false, false, false);

@@ -69,9 +69,9 @@ namespace TextSearch.Console
             return System.Console.ReadLine();
         }
 
-        public ConsoleKeyInfo ReadKey(bool b)
+        public ConsoleKeyInfo ReadKey(bool intercept)
         {
-            return System.Console.ReadKey(b);
+            return System.Console.ReadKey(intercept);
         }
     }
 }

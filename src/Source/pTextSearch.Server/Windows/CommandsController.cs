@@ -230,8 +230,7 @@ namespace TextSearch.Console.Pipe
                 }
                 else
                 {
-                    var servceArgs = args.Skip(1);
-                    _serviceController.Start(servceArgs.ToArray());
+                    _serviceController.Start(args.Skip(1).ToArray());
                 }
 
                 _serviceController.WaitForStatus(ServiceControllerStatus.Running);
@@ -285,15 +284,15 @@ namespace TextSearch.Console.Pipe
             var pwd = "";
             while (true)
             {
-                var i = _output.ReadKey(true);
-                if (!char.IsControl(i.KeyChar))
+                var key = _output.ReadKey(true);
+                if (!char.IsControl(key.KeyChar))
                 {
-                    pwd += i.KeyChar;
+                    pwd += key.KeyChar;
                     _output.Write("*");
                 }
                 else
                 {
-                    if (i.Key == ConsoleKey.Backspace)
+                    if (key.Key == ConsoleKey.Backspace)
                         if (pwd.Length > 0)
                         {
                             pwd = pwd.Remove(pwd.Length - 1, 1);
@@ -301,7 +300,7 @@ namespace TextSearch.Console.Pipe
                         }
                 }
 
-                if (i.Key == ConsoleKey.Enter) break;
+                if (key.Key == ConsoleKey.Enter) break;
             }
             _output.WriteLine();
             return pwd;

@@ -7,6 +7,6 @@ namespace TextSearch.Console.Pipe
         void WriteLine(string message = null);
         void Write(string message = null);
         string ReadLine();
-        ConsoleKeyInfo ReadKey(bool b);
+        ConsoleKeyInfo ReadKey(bool intercept);
     }
 }

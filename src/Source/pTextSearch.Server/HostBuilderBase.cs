@@ -60,7 +60,7 @@ namespace TextSearch.Console
         }
 
         [Conditional("DEBUG")]
-        private static void SubscribeOnFirstChangeException()
+        private static void SubscribeOnFirstChanceException()
         {
             AppDomain.CurrentDomain.FirstChanceException += HandleFirstChanceException;
         }
